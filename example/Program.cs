@@ -42,7 +42,8 @@ Say($"\nA player builds a {Text(chest.m_name)} and opens it.");
 InventoryGui.instance.Show(chest);
 foreach (var arg in args.Skip(1))
 {
-    var item = Give(arg.Split(':')[0], int.Parse(arg.Split(':')[1]));
+    var parts = arg.Split(':');
+    var item = Give(parts[0], int.Parse(parts[1]));
     MessageHud.LastMessage = null;
     foreach (var stack in own.GetAllItems().Where(i => i.m_shared.m_name == item.m_shared.m_name).ToList()) inventory.MoveItemToThis(own, stack);
     Say($"move {arg} into the drawer: {MessageHud.LastMessage ?? "added"}");
@@ -57,9 +58,9 @@ player.m_hovering = drawer;
 Remove();
 var frame = drawer.transform.Find("New/Frame").gameObject;
 drawer.GetComponent<WearNTear>().Highlight();
-Say($"hammer hovers it: frame tint {MaterialMan.instance.GetValue(frame, Shader.PropertyToID("_Color"))?.ToString() ?? "none"}");
+Say($"hammer hovers it: frame tint {Tint()}");
 Engine.Frame(0.3f);
-Say($"0.3 s later: frame tint {MaterialMan.instance.GetValue(frame, Shader.PropertyToID("_Color"))?.ToString() ?? "none"}");
+Say($"0.3 s later: frame tint {Tint()}");
 plugin.Config.Bind("Display", "CountTextColor", Color.white, "").Value = new Color(0.4f, 0.8f, 1f);
 Say($"CountTextColor set to {new Color(0.4f, 0.8f, 1f)}: count face colour {front.Find("Slot0/Count").GetComponent<TMP_Text>().fontSharedMaterial.GetColor("_FaceColor")}");
 foreach (var stack in inventory.GetAllItems().ToList()) own.MoveItemToThis(inventory, stack);
@@ -92,6 +93,8 @@ void ShowFront()
         Say($"  compartment {i + 1}: icon {(icon.enabled ? icon.sprite.name : "none")}, count \"{count.text}\" at size {count.fontSize:0.#}");
     }
 }
+
+string Tint() => MaterialMan.instance.GetValue(frame, Shader.PropertyToID("_Color"))?.ToString() ?? "none";
 
 void Remove()
 {

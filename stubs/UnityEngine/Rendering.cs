@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's meshes, renderers, colliders, canvases, materials and textures:
-// they hold what is set on them; nothing is drawn.
+// they hold what is set on them, except pixels: nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine;
@@ -71,13 +71,12 @@ public enum FilterMode { Bilinear = 1 }
 
 public class Texture2D : Texture
 {
-    private Color[] pixels;
     public TextureWrapMode wrapMode;
     public FilterMode filterMode;
 
-    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { pixels = new Color[width * height]; }
+    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
 
-    public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
+    public void SetPixels(Color[] colors) { }
 
     public void Apply() { }
 }
