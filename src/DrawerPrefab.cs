@@ -52,26 +52,26 @@ namespace SimpleItemDrawer
 
             GameObject visual = new GameObject("New") { layer = visualLayer };
             visual.transform.SetParent(prefab.transform, false);
-            GameObject pieces = new GameObject(FrameGroupName) { layer = visualLayer };
-            pieces.transform.SetParent(visual.transform, false);
-            Transform v = pieces.transform;
+            GameObject frameGroup = new GameObject(FrameGroupName) { layer = visualLayer };
+            frameGroup.transform.SetParent(visual.transform, false);
+            Transform frame = frameGroup.transform;
             // Depths along z for a unit cube spanning -0.5..0.5. front = 0.33, and the body runs
             // from -0.5 to 0.33 (depth 0.83, center -0.085). The frame rails run from 0.33 to 0.46
-            // (lowerDepth 0.13, center 0.395), leaving RimInset 0.04 short of the cube face.
+            // (railDepth 0.13, center 0.395), leaving RimInset 0.04 short of the cube face.
             float front = PanelFront - BodyGap;
             float bodyDepth = front + 0.5f;
             float frameFront = 0.5f - RimInset;
-            float lowerDepth = frameFront - front;
-            float lowerCenter = frameFront - lowerDepth / 2f;
+            float railDepth = frameFront - front;
+            float railCenter = frameFront - railDepth / 2f;
             // Body: everything behind the face.
-            Part(v, marbleBlock, marble, new Vector3(0f, 0.5f, front - bodyDepth / 2f), new Vector3(1f, 1f, bodyDepth), marbleCenter);
+            Part(frame, marbleBlock, marble, new Vector3(0f, 0.5f, front - bodyDepth / 2f), new Vector3(1f, 1f, bodyDepth), marbleCenter);
             // Frame: top, bottom and side rails in front of the body.
-            Part(v, marbleBlock, marble, new Vector3(0f, 0.95f, lowerCenter), new Vector3(1f, FrameWidth, lowerDepth), marbleCenter);
-            Part(v, marbleBlock, marble, new Vector3(0f, BodyGap, lowerCenter), new Vector3(1f, FrameWidth, lowerDepth), marbleCenter);
-            Part(v, marbleBlock, marble, new Vector3(-0.45f, 0.5f, lowerCenter), new Vector3(FrameWidth, Inner, lowerDepth), marbleCenter);
-            Part(v, marbleBlock, marble, new Vector3(0.45f, 0.5f, lowerCenter), new Vector3(FrameWidth, Inner, lowerDepth), marbleCenter);
-            AddIronTrim(v);
-            if (slots == 2) AddDivider(v, front);
+            Part(frame, marbleBlock, marble, new Vector3(0f, 0.95f, railCenter), new Vector3(1f, FrameWidth, railDepth), marbleCenter);
+            Part(frame, marbleBlock, marble, new Vector3(0f, BodyGap, railCenter), new Vector3(1f, FrameWidth, railDepth), marbleCenter);
+            Part(frame, marbleBlock, marble, new Vector3(-0.45f, 0.5f, railCenter), new Vector3(FrameWidth, Inner, railDepth), marbleCenter);
+            Part(frame, marbleBlock, marble, new Vector3(0.45f, 0.5f, railCenter), new Vector3(FrameWidth, Inner, railDepth), marbleCenter);
+            AddIronTrim(frame);
+            if (slots == 2) AddDivider(frame, front);
             // The panel fills 0.33..0.38 (depth 0.05, center 0.355), so its face sits at
             // PanelFront, the plane the display canvas and icon bars are placed against.
             float panelDepth = PanelFront - front;
@@ -114,15 +114,15 @@ namespace SimpleItemDrawer
             // Glowing bars along the edges of each compartment, just in front of the panel.
             float xInset = Inner / 2f - 0.0125f;
             // 0.386 is 0.006 in front of the panel face at 0.38; the bars are 0.01 deep.
-            float backZ = 0.386f;
+            float barZ = 0.386f;
             foreach (float slotY in CompartmentCenters(slots, out float slotHeight))
             {
                 float yCenter = 0.5f + slotY;
                 float yInset = slotHeight / 2f - 0.0125f;
-                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter + yInset, backZ), new Vector3(0.8f, 0.025f, 0.01f));
-                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter - yInset, backZ), new Vector3(0.8f, 0.025f, 0.01f));
-                Part(display.transform, cube, enclosure, new Vector3(-xInset, yCenter, backZ), new Vector3(0.025f, slotHeight, 0.01f));
-                Part(display.transform, cube, enclosure, new Vector3(xInset, yCenter, backZ), new Vector3(0.025f, slotHeight, 0.01f));
+                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter + yInset, barZ), new Vector3(0.8f, 0.025f, 0.01f));
+                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter - yInset, barZ), new Vector3(0.8f, 0.025f, 0.01f));
+                Part(display.transform, cube, enclosure, new Vector3(-xInset, yCenter, barZ), new Vector3(0.025f, slotHeight, 0.01f));
+                Part(display.transform, cube, enclosure, new Vector3(xInset, yCenter, barZ), new Vector3(0.025f, slotHeight, 0.01f));
             }
             // The finally block destroys the clone and its material even if rendering throws.
             try { return RenderManager.Instance.Render(display, RenderManager.IsometricRotation); }
@@ -175,9 +175,9 @@ namespace SimpleItemDrawer
         internal static void FitCounts(TMP_Text[] texts)
         {
             // Skipped labels leave natural[i] at 0, which is how the second loop recognizes them.
-            // If every label is skipped, winner stays float.MaxValue and no label is touched.
+            // If every label is skipped, smallest stays float.MaxValue and no label is touched.
             float[] natural = new float[texts.Length];
-            float winner = float.MaxValue;
+            float smallest = float.MaxValue;
             for (int i = 0; i < texts.Length; i++)
             {
                 TMP_Text text = texts[i];
@@ -188,16 +188,16 @@ namespace SimpleItemDrawer
                 text.enableAutoSizing = true;
                 text.ForceMeshUpdate();
                 natural[i] = text.fontSize;
-                winner = Mathf.Min(winner, natural[i]);
+                smallest = Mathf.Min(smallest, natural[i]);
             }
-            // Example with CountSizeFloor 0.7 and natural sizes 30, 24 and 18: winner is 18. The
+            // Example with CountSizeFloor 0.7 and natural sizes 30, 24 and 18: smallest is 18. The
             // label at 24 takes 18 because 18 >= 16.8. The label at 30 keeps 30 because 18 < 21.
             for (int i = 0; i < texts.Length; i++)
             {
                 if (natural[i] <= 0f) continue;   // hidden slot
                 texts[i].enableAutoSizing = false;
                 // Use the shared smallest size unless it would shrink this label below the floor of its own fit.
-                texts[i].fontSize = winner >= natural[i] * CountSizeFloor ? winner : natural[i];
+                texts[i].fontSize = smallest >= natural[i] * CountSizeFloor ? smallest : natural[i];
             }
         }
 
@@ -298,9 +298,9 @@ namespace SimpleItemDrawer
         // Remove the chest's own visuals, colliders and LOD group, keeping the layers they used.
         private static void StripChestVisuals(GameObject prefab, out int visualLayer, out int colliderLayer)
         {
-            int mostlyLayer = LayerMask.NameToLayer("piece");
-            visualLayer = mostlyLayer;
-            colliderLayer = mostlyLayer;
+            int pieceLayer = LayerMask.NameToLayer("piece");
+            visualLayer = pieceLayer;
+            colliderLayer = pieceLayer;
             Renderer renderer = prefab.GetComponentInChildren<Renderer>(true);
             if (renderer != null) visualLayer = renderer.gameObject.layer;
             Collider collider = prefab.GetComponentInChildren<Collider>(true);
@@ -322,25 +322,25 @@ namespace SimpleItemDrawer
             container.m_open = null; container.m_closed = null;   // leftover chest GameObjects
         }
 
-        private static void AddIronTrim(Transform v)
+        private static void AddIronTrim(Transform frame)
         {
             // The trim spans z 0.45..0.505, straddling the frame front at 0.46. Each bar's outer
             // edge lands at 0.5 ± (0.415 + 0.015) = 0.93 / 0.07.
             float zCenter = 0.47750002f;
             float half = 0.415f;
             float depth = 0.054999977f;
-            Part(v, cube, iron, new Vector3(0, 0.5f + half, zCenter), new Vector3(0.86f, 0.03f, depth));
-            Part(v, cube, iron, new Vector3(0, 0.5f - half, zCenter), new Vector3(0.86f, 0.03f, depth));
-            Part(v, cube, iron, new Vector3(-half, 0.5f, zCenter), new Vector3(0.03f, Inner, depth));
-            Part(v, cube, iron, new Vector3(half, 0.5f, zCenter), new Vector3(0.03f, Inner, depth));
+            Part(frame, cube, iron, new Vector3(0, 0.5f + half, zCenter), new Vector3(0.86f, 0.03f, depth));
+            Part(frame, cube, iron, new Vector3(0, 0.5f - half, zCenter), new Vector3(0.86f, 0.03f, depth));
+            Part(frame, cube, iron, new Vector3(-half, 0.5f, zCenter), new Vector3(0.03f, Inner, depth));
+            Part(frame, cube, iron, new Vector3(half, 0.5f, zCenter), new Vector3(0.03f, Inner, depth));
         }
 
-        private static void AddDivider(Transform v, float bodyFront)
+        private static void AddDivider(Transform frame, float bodyFront)
         {
             // The divider fills from the body front to 0.495. With bodyFront 0.33 it is 0.165 deep
             // and centered at 0.4125.
             float depth = 0.495f - bodyFront;
-            Part(v, marbleBlock, marble, new Vector3(0f, 0.5f, 0.495f - depth / 2f), new Vector3(Inner, DividerHeight, depth), marbleCenter);
+            Part(frame, marbleBlock, marble, new Vector3(0f, 0.5f, 0.495f - depth / 2f), new Vector3(Inner, DividerHeight, depth), marbleCenter);
         }
 
         private static float[] CompartmentCenters(int slots, out float height)
@@ -362,14 +362,14 @@ namespace SimpleItemDrawer
         private static void AddSnapPoints(Transform root)
         {
             // Snap points lie at y 0 or 1, z ±0.5 and x ±0.5, the corners of the collider box.
-            foreach (float ix in new[] { 0f, 1f })
-                foreach (float sz in new[] { 0.5f, -0.5f })
-                    foreach (float lx in new[] { -0.5f, 0.5f })
+            foreach (float y in new[] { 0f, 1f })
+                foreach (float z in new[] { 0.5f, -0.5f })
+                    foreach (float x in new[] { -0.5f, 0.5f })
                     {
-                        GameObject point = new GameObject((ix > 0 ? "Top" : "Bottom") + (sz > 0 ? " front" : " back") + (lx < 0 ? " left" : " right"))
+                        GameObject point = new GameObject((y > 0 ? "Top" : "Bottom") + (z > 0 ? " front" : " back") + (x < 0 ? " left" : " right"))
                         { tag = "snappoint" };
                         point.transform.SetParent(root, false);
-                        point.transform.localPosition = new Vector3(lx, ix, sz);
+                        point.transform.localPosition = new Vector3(x, y, z);
                     }
         }
 
