@@ -119,8 +119,8 @@ namespace SimpleItemDrawer
             {
                 float yCenter = 0.5f + slotY;
                 float yInset = slotHeight / 2f - 0.0125f;
-                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter + yInset, barZ), new Vector3(0.8f, 0.025f, 0.01f));
-                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter - yInset, barZ), new Vector3(0.8f, 0.025f, 0.01f));
+                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter + yInset, barZ), new Vector3(Inner, 0.025f, 0.01f));
+                Part(display.transform, cube, enclosure, new Vector3(0f, yCenter - yInset, barZ), new Vector3(Inner, 0.025f, 0.01f));
                 Part(display.transform, cube, enclosure, new Vector3(-xInset, yCenter, barZ), new Vector3(0.025f, slotHeight, 0.01f));
                 Part(display.transform, cube, enclosure, new Vector3(xInset, yCenter, barZ), new Vector3(0.025f, slotHeight, 0.01f));
             }
@@ -326,9 +326,9 @@ namespace SimpleItemDrawer
         {
             // The trim spans z 0.45..0.505, straddling the frame front at 0.46. Each bar's outer
             // edge lands at 0.5 ± (0.415 + 0.015) = 0.93 / 0.07.
-            float zCenter = 0.47750002f;
+            float zCenter = 0.4775f;
             float half = 0.415f;
-            float depth = 0.054999977f;
+            float depth = 0.055f;
             Part(frame, cube, iron, new Vector3(0, 0.5f + half, zCenter), new Vector3(0.86f, 0.03f, depth));
             Part(frame, cube, iron, new Vector3(0, 0.5f - half, zCenter), new Vector3(0.86f, 0.03f, depth));
             Part(frame, cube, iron, new Vector3(-half, 0.5f, zCenter), new Vector3(0.03f, Inner, depth));

@@ -133,7 +133,7 @@ private static readonly ConditionalWeakTable<Inventory, ItemDrawer> byInventory 
         if (value >= 0f)
         {
             // Hue from red (unsupported) to green (supported), with saturation and brightness easing off
-            Color.RGBToHSV(Color.Lerp(new Color(1f, 0f, 0f), new Color(0f, 1f, 0f), value), out var h, out _, out _);
+            Color.RGBToHSV(Color.Lerp(Color.red, Color.green, value), out var h, out _, out _);
             // For example, value 0 gives pure red at saturation 1 and brightness 1.2, and value 1
             // gives green at saturation 0.5 and brightness 0.9.
             accent = Color.HSVToRGB(h, Mathf.Lerp(1f, 0.5f, value), Mathf.Lerp(1.2f, 0.9f, value));

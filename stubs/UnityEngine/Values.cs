@@ -46,6 +46,8 @@ public struct Color
     public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
     public static Color black => new(0f, 0f, 0f);
     public static Color white => new(1f, 1f, 1f);
+    public static Color red => new(1f, 0f, 0f);
+    public static Color green => new(0f, 1f, 0f);
     public static Color operator *(Color c, float d) => new(c.r * d, c.g * d, c.b * d, c.a * d);
     public static Color Lerp(Color a, Color b, float t)
     {
