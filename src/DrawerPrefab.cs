@@ -141,9 +141,8 @@ namespace SimpleItemDrawer
                 if (amountText == null) return;   // inventory element unavailable; retry next label
                 countFont = amountText.font;
                 countFont.TryAddCharacters(PreloadCharacters, false);
-                Material shared = new Material(amountText.fontSharedMaterial);
-                shared.name = "ItemDrawer_count";
-                countMaterial = shared;
+                countMaterial = new Material(amountText.fontSharedMaterial);
+                countMaterial.name = "ItemDrawer_count";
                 ApplyCountColor();
             }
             // Only labels still on another font are switched, so repeated calls leave a label's

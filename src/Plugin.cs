@@ -76,8 +76,7 @@ public class Plugin : BaseUnityPlugin
     private static void AddTranslations()
     {
         var localization = LocalizationManager.Instance.GetLocalization();
-        string english = "English";
-        localization.AddTranslation(ref english, new System.Collections.Generic.Dictionary<string, string>
+        localization.AddTranslation("English", new System.Collections.Generic.Dictionary<string, string>
         {
             { PiecePrefabName, "Item Drawer" },
             { "piece_itemdrawer_description", "Holds up to 200 stacks of a single stackable item." },

@@ -102,7 +102,7 @@ namespace Jotunn.Entities
     public class CustomLocalization
     {
         /// <summary>Adds the texts to the game's Localization.</summary>
-        public void AddTranslation(ref string language, Dictionary<string, string> translations)
+        public void AddTranslation(string language, Dictionary<string, string> translations)
         {
             foreach (var (key, text) in translations) Localization.instance.AddWord(key, text);
         }
