@@ -184,7 +184,7 @@ static class InventoryGridDropItemPatch
         var inventory = __instance.GetInventory();
         var target = inventory.GetItemAt(pos.x, pos.y);
         // Dropping an item onto itself changes nothing, so it skips both checks.
-        if (ReferenceEquals(target, item)) return true; // dropped onto itself: nothing to check
+        if (ReferenceEquals(target, item)) return true;
         var drawer = ItemDrawer.Get(inventory);
         if (drawer != null && !drawer.Accepts(item))
         {
